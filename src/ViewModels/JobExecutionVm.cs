@@ -104,7 +104,7 @@ namespace VelsaRen.BackupUtility.ViewModels
 
         public bool JobFailed
         {
-            get { return Job.Status == JobStatus.Failed; }
+            get { return Job.Status == JobStatus.Failure; }
         }
 
         public bool ShowDatabaseMigrationUtilityMsg
@@ -237,11 +237,11 @@ namespace VelsaRen.BackupUtility.ViewModels
             ShowFeedback = false;
         }
         /// <summary>
-        /// The progress popup is visible only while the status is Running.
+        /// The progress popup is visible only while the status is InProgress.
         /// </summary>
         private void updateJobStatus(JobStatus jobStatus)
         {
-            ShowProgressPopup = jobStatus == JobStatus.Running;
+            ShowProgressPopup = jobStatus == JobStatus.InProgress;
         }
         #endregion Private methods
     }

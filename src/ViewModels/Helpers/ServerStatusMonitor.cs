@@ -79,17 +79,17 @@ namespace VelsaRen.BackupUtility.ViewModels.Helpers
         }
 
         /// <summary>
-        /// Any status other than Failed or Completed is reported as Syncing.
+        /// Any status other than ConnectionFailure or ConnectionSuccess is reported as Syncing.
         /// </summary>
         private void onJobDone()
         {
             switch (this.currentServerMonitorJob.Status)
             {
-                case JobStatus.Failed:
+                case JobStatus.ConnectionFailure:
                     updateTimer.Interval = longIntervalInMillis;
                     this.serverStatus = ServerStatus.ConnectionFailed;
                     break;
-                case JobStatus.Completed:
+                case JobStatus.ConnectionSuccess:
                     updateTimer.Interval = shortIntervalInMillis;
                     this.serverStatus = ServerStatus.Active;
                     break;

@@ -141,14 +141,14 @@ namespace VelsaRen.BackupUtility.ViewModels.SubViewModels
 
         #region Private methods
         /// <summary>
-        /// Exactly one of the three flags is true for Found, NotFound or Connecting; any other
+        /// Exactly one of the three flags is true for Active, ConnectionFailed or Syncing; any other
         /// status clears all three.
         /// </summary>
         private void updateServerState(ServerStatus serverStatus)
         {
-            ConnectionFailed = serverStatus == ServerStatus.NotFound;
-            ConnectionOk = serverStatus == ServerStatus.Found;
-            ConnectionTesting = serverStatus == ServerStatus.Connecting;
+            ConnectionFailed = serverStatus == ServerStatus.ConnectionFailed;
+            ConnectionOk = serverStatus == ServerStatus.Active;
+            ConnectionTesting = serverStatus == ServerStatus.Syncing;
         }
         private void onPropertyChangedAll()
         {

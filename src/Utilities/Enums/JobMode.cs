@@ -1,0 +1,9 @@
+namespace VelsaRen.BackupUtility.Utilities.Enums
+{
+    public enum JobMode
+    {
+        Backup,
+        Restore,
+        ServerStatusMonitor
+    }
+}

@@ -1,0 +1,12 @@
+namespace VelsaRen.BackupUtility.Utilities.Enums
+{
+    public enum JobStatus
+    {
+        InProgress,
+        Success,
+        Failure,
+        Cancelled,
+        ConnectionSuccess,
+        ConnectionFailure
+    }
+}

@@ -1,0 +1,9 @@
+namespace VelsaRen.BackupUtility.Utilities.Enums
+{
+    public enum ServerStatus
+    {
+        Active,
+        Syncing,
+        ConnectionFailed
+    }
+}
