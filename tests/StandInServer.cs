@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,12 +36,15 @@ namespace VelsaRen.BackupUtility.Tests
         }
 
         /// <summary>
-        /// Polls until the condition holds, for ten seconds at most.
+        /// Polls until the condition holds, for ten seconds at most, handling the test thread's
+        /// messages meanwhile as the program's UI thread does: the settings editor's folder dialog
+        /// makes it a Windows Forms thread, and awaited work resumes there.
         /// </summary>
         public static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 1000 && !condition(); i++)
             {
+                Application.DoEvents();
                 Thread.Sleep(10);
             }
             return condition();

@@ -221,6 +221,10 @@ namespace VelsaRen.BackupUtility.ViewModels
         private void onOkMollyGuard()
         {
             ShowMollyGuard = false;
+            // This page lets the user choose another backup file, so the restore takes the one
+            // chosen now.
+            Job = new RestoreJob(TopSectionSubVm.SelectedBackupFileInfo);
+            Job.Initialise(updateJobStatus, onDone);
             Job.Execute();
         }
         private void onCancelMollyGuard()

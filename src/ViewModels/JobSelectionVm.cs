@@ -54,8 +54,8 @@ namespace VelsaRen.BackupUtility.ViewModels
         }
         private void onRestore()
         {
-            // The restore source is fixed from the backup file selected at the moment the command
-            // runs.
+            // The restore starts from the backup file selected now; the execution page may change it
+            // before the restore runs.
             Job = new RestoreJob(TopSectionSubVm.SelectedBackupFileInfo);
             next(this);
         }

@@ -171,7 +171,10 @@ namespace VelsaRen.BackupUtility.ViewModels.SubViewModels
         private string getSelectedDbVersion()
         {
             var dbWrapper = new DatabaseWrapper(null);
-            var versionNumber = dbWrapper.GetDbVersionInfo();
+            string versionNumber;
+            // An unreachable server has no version to show; the status monitor reports it.
+            try { versionNumber = dbWrapper.GetDbVersionInfo(); }
+            catch (SqlException) { return "unknown"; }
             // An all-whitespace version string is reported as "unknown".
             if (!string.IsNullOrWhiteSpace(versionNumber.Trim()))
             {
