@@ -11,7 +11,7 @@ namespace VelsaRen.BackupUtility.Tests
     /// <summary>
     /// Puts App.config's databases on a fresh stand-in server (stubs/SqlServer) for the whole run.
     /// </summary>
-    public class StandInServer
+    public class StandInServer : IDisposable
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "BackupUtilityTests-" + Guid.NewGuid().ToString("N"));
 
@@ -28,6 +28,11 @@ namespace VelsaRen.BackupUtility.Tests
             Directory.CreateDirectory(ServerFolder);
             File.WriteAllText(DatabaseFile("VelsaRen"), "VelsaRen data 1");
             File.WriteAllText(DatabaseFile("VelsaRenTest"), "VelsaRenTest data 1");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Root, true);
         }
 
         public static string DatabaseFile(string database)
