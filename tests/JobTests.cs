@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -42,6 +43,14 @@ namespace VelsaRen.BackupUtility.Tests
                 Assert.IsType<JobSelectionVm>(new ApplicationVm().CurrentPageViewModel);
                 Assert.Equal("unknown", top.SelectedDbVersion);
             });
+
+            bool versionShown = false;
+            PropertyChangedEventHandler handler = (s, e) => versionShown |= e.PropertyName == "SelectedDbVersion";
+            top.PropertyChanged += handler;
+            new ApplicationVm();
+            top.PropertyChanged -= handler;
+            Assert.True(versionShown);
+            Assert.Equal(version, top.SelectedDbVersion);
         }
 
         [Fact]
@@ -144,6 +153,18 @@ namespace VelsaRen.BackupUtility.Tests
             Assert.Equal("VelsaRen before", File.ReadAllText(DatabaseFile("VelsaRen")));
             Assert.StartsWith("Restore was SUCCESSFUL!", page.FeedbackMsg);
             Assert.True(page.ShowDatabaseMigrationUtilityMsg);
+            dismiss(app, page);
+
+            serverDown(() => page = restore(app, chosen));
+            Assert.StartsWith("Restore has FAILED!", page.FeedbackMsg);
+            dismiss(app, page);
+
+            foreach (string file in Directory.GetFiles(BackupFolder))
+            {
+                File.Delete(file);
+            }
+            page = restore(app, "");
+            Assert.StartsWith("Restore has FAILED!", page.FeedbackMsg);
             dismiss(app, page);
         }
 

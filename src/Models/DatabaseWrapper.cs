@@ -41,10 +41,10 @@ namespace VelsaRen.BackupUtility.Models
         private readonly string setMultiUserQuery = @"USE master; ALTER DATABASE [{0}] SET MULTI_USER";
 
         /// <summary>
-        /// Runs from master but fixes users of the current database; the database name is passed as
-        /// the user name.
+        /// Runs in the restored database, whose users it fixes; the database name is passed as the
+        /// user name.
         /// </summary>
-        private readonly string changeUsersLoginQuery = @"USE master; EXEC sp_change_users_login 'AUTO_FIX', @userName";
+        private readonly string changeUsersLoginQuery = @"USE [{0}]; EXEC sp_change_users_login 'AUTO_FIX', @userName";
         /// <summary>
         /// REPLACE lets the restore overwrite an existing database of the same name.
         /// </summary>
@@ -186,9 +186,14 @@ namespace VelsaRen.BackupUtility.Models
         /// </summary>
         public async void OnRestore(BackupFileInfo backupFileInfo)
         {
-            // An invalid file returns without calling doneAction, so the job stays in progress.
+            // An invalid file fails the job; doneAction runs on a pool thread, as after the other
+            // steps.
             if (!backupFileInfo.IsValid)
             {
+                Ok = false;
+                Message = "Could not restore the " + ConnectionStringManager.Instance.CurrentDb + " database." +
+                    "  No valid backup file was chosen.";
+                await Task.Run(doneAction);
                 return;
             }
 
@@ -198,8 +203,9 @@ namespace VelsaRen.BackupUtility.Models
 
             using (sqlConnection = new SqlConnection(builder.ConnectionString))
             {
-                // Opened before single-user mode is set so this connection is the one user left.
-                sqlConnection.Open();
+                // Opened before single-user mode is set so this connection is the one user left. A
+                // failed open is reported like a failed step, so the job still ends.
+                runRestoreTask(b => sqlConnection.Open(), "OpenConnection");
 
                 await Task.Run(() =>
                 {
@@ -309,7 +315,7 @@ namespace VelsaRen.BackupUtility.Models
         {
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(ConnectionStringManager.Instance.CurrentWindowsAuthConnectionString);
 
-            using (SqlCommand command = new SqlCommand(changeUsersLoginQuery, sqlConnection))
+            using (SqlCommand command = new SqlCommand(string.Format(changeUsersLoginQuery, builder.InitialCatalog.Replace("]", "]]")), sqlConnection))
             {
                 command.Parameters.AddWithValue("@userName", builder.InitialCatalog);
                 command.CommandTimeout = 500;

@@ -62,8 +62,7 @@ namespace VelsaRen.BackupUtility.Models
 
         public void Initialise(Action<JobStatus> updateJobStatusAction, Action doneAction)
         {
-            // Only both null is rejected; either callback may be null alone, though
-            // ServerStatusMonitorJob calls doneAction without a null check.
+            // Only both null is rejected; either callback may be null alone.
             if (updateJobStatusAction == null && doneAction == null)
             {
                 // Do not allow DBC to be broken.
@@ -220,7 +219,7 @@ namespace VelsaRen.BackupUtility.Models
         protected override void onExecuteDone()
         {
             Status = database.Ok ? JobStatus.ConnectionSuccess : JobStatus.ConnectionFailure;
-            doneAction();
+            doneAction?.Invoke();
         }
     }
 }

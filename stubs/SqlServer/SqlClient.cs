@@ -119,7 +119,7 @@ namespace System.Data.SqlClient
         public int ExecuteNonQuery()
         {
             string serverFolder = openServerFolder();
-            string statement = Regex.Replace(commandText, @"^\s*USE\s+master\s*;\s*", "", RegexOptions.IgnoreCase);
+            string statement = Regex.Replace(commandText, @"^\s*USE\s+(master|" + databaseName + @")\s*;\s*", "", RegexOptions.IgnoreCase);
 
             Match alter = Regex.Match(statement, @"^ALTER\s+DATABASE\s+" + databaseName + @"\s+SET\s+(SINGLE_USER|MULTI_USER)\b",
                 RegexOptions.IgnoreCase);

@@ -73,17 +73,19 @@ namespace VelsaRen.BackupUtility.ViewModels.Helpers
                 this.updateServerStateAction(ServerStatus.Active);
             }
 
-            this.currentServerMonitorJob = new ServerStatusMonitorJob();
-            this.currentServerMonitorJob.Initialise(null, this.onJobDone);
-            this.currentServerMonitorJob.Execute();
+            // Each check reports its own job, since Reset can start one while another still runs.
+            IJob job = new ServerStatusMonitorJob();
+            this.currentServerMonitorJob = job;
+            job.Initialise(null, () => this.onJobDone(job));
+            job.Execute();
         }
 
         /// <summary>
         /// Any status other than ConnectionFailure or ConnectionSuccess is reported as Syncing.
         /// </summary>
-        private void onJobDone()
+        private void onJobDone(IJob job)
         {
-            switch (this.currentServerMonitorJob.Status)
+            switch (job.Status)
             {
                 case JobStatus.ConnectionFailure:
                     updateTimer.Interval = longIntervalInMillis;

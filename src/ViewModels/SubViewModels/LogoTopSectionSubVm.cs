@@ -135,6 +135,7 @@ namespace VelsaRen.BackupUtility.ViewModels.SubViewModels
             CanChangeSelectedDb = true;
             resetSelectedBackupFile();
             selectedDbVersion = getSelectedDbVersion();
+            OnPropertyChanged("SelectedDbVersion");
         }
 
         #endregion constructor

@@ -28,7 +28,8 @@ namespace VelsaRen.BackupUtility.Views.Controls
             else
             {
                 // check for super large integers
-                var newText = sender is TextBox ? ((TextBox)sender).Text + e.Text : e.Text;
+                // The typed text replaces the selection at the caret.
+                var newText = sender is TextBox box ? box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, e.Text) : e.Text;
                 try
                 {
                     var intValue = Convert.ToInt32(newText);
