@@ -35,10 +35,10 @@ namespace VelsaRen.BackupUtility.ViewModels
         #region Constructor
         public ApplicationVm()
         {
-            // The callback is passed before Inisialise, so any page change made during
+            // The callback is passed before Initialise, so any page change made during
             // initialisation already reaches changeViewModel.
             navigationManager = new NavigationManager(changeViewModel);
-            navigationManager.Inisialise();
+            navigationManager.Initialise();
             // Read once after initialisation, because later changes only arrive through the
             // callback.
             CurrentPageViewModel = navigationManager.CurrentPage;

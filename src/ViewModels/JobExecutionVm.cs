@@ -160,7 +160,7 @@ namespace VelsaRen.BackupUtility.ViewModels
         #endregion Public properties
 
 
-        #region Construcor
+        #region Constructor
         public JobExecutionVm(Action<PageVm> next) : base(next)
         {
             MollyGuard = new EnterKeywordMollyGuard();

@@ -37,7 +37,7 @@ namespace VelsaRen.BackupUtility.ViewModels.Helpers
         /// Must run before Next is called; both pages are built here and the selection page is
         /// activated first.
         /// </summary>
-        internal void Inisialise()
+        internal void Initialise()
         {
             this.jobSelectionVm = new JobSelectionVm(this.Next);
             this.jobExecutionVm = new JobExecutionVm(this.Next);
